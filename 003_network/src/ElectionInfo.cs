@@ -21,11 +21,11 @@ namespace network
 
         public void setLeader(int id, IPEndPoint ep)
         {
+            electionRunning = false;
+            leader = new Node(id, ep);
 			if ((setLeaderHandler != null) && (id != myID)) {
 				setLeaderHandler(this, null);
 			}
-            electionRunning = false;
-            leader = new Node(id, ep);
         }
 
         public void beginElection()
