@@ -220,10 +220,10 @@ namespace HpcClusterController
 
                 if (available >= nodes)
                 {
+                    // Idle nodes already reserved for another job are skipped and not counted.
                     foreach (PSObject p in onlineMach)
                     {
-                        reservedNodes.Add(p.ToString());
-                        if (--nodes == 0)
+                        if (reservedNodes.Add(p.ToString()) && --nodes == 0)
                             break;
                     }
 
