@@ -23,6 +23,7 @@ namespace tests
         // Nodes needed are MinCores / 2.
         private const string Jobs = "Id,State,MinCores,MinNodes\n1,Queued,4,2\n2,Queued,6,3\n3,Queued,14,7\n5,Queued,10,5\n6,Queued,2,1\n7,Finished,2,1\n";
         private string channel;
+        private bool watching;
 
         public static Service Start(string nic = null)
         {
@@ -48,8 +49,12 @@ namespace tests
         /// <summary>Plays the scheduler: appends one record to the channel once the watcher is on.</summary>
         public void Record(string record)
         {
-            WaitForLog("Starting Event Watcher.");
-            Thread.Sleep(500);
+            if (!watching)
+            {
+                WaitForLog("Starting Event Watcher.");
+                Thread.Sleep(500);
+                watching = true;
+            }
             File.AppendAllText(channel, record + "\n");
         }
 
