@@ -20,8 +20,8 @@ namespace tests
             "HEAD,g-head,Online,OK,HeadNodes,0\nN1,g-n1,Online,OK,ComputeNodes,0\nN2,g-n2,Online,OK,ComputeNodes,0\n" +
             "N3,g-n3,Online,OK,ComputeNodes,1\nU1,g-u1,Online,Unreachable,ComputeNodes,0\n" +
             "U2,g-u2,Online,Unreachable,ComputeNodes,0\nU3,g-u3,Online,Unreachable,ComputeNodes,0\nOFF,g-off,Offline,OK,ComputeNodes,0\n";
-        // Nodes needed are MinCores / 2.
-        private const string Jobs = "Id,State,MinCores,MinNodes\n1,Queued,4,2\n2,Queued,6,3\n3,Queued,14,7\n5,Queued,10,5\n6,Queued,2,1\n7,Finished,2,1\n";
+        // Nodes needed are MinCores / 2, whatever MinNodes says (job 3's says 6).
+        private const string Jobs = "Id,State,MinCores,MinNodes\n1,Queued,4,2\n2,Queued,6,3\n3,Queued,14,6\n5,Queued,10,5\n6,Queued,2,1\n7,Finished,2,1\n8,Queued,1,1\n";
         private string channel;
         private bool watching;
 

@@ -61,11 +61,15 @@ namespace tests
             return (int) request.messageType + " " + string.Join(" ", request.messageArgsExtra);
         }
 
-        /// <summary>Jobs 1 and 2 reserve all three idle nodes and wake U1 and U2.</summary>
+        /// <summary>
+        /// Jobs 1 and 2 reserve all three idle nodes and wake U1 and U2; job 8 between them has one
+        /// core, needs no node and reserves none.
+        /// </summary>
         private Service startWithTwoJobs()
         {
             Service service = Service.Start();
             service.Record("0 1");
+            service.Record("0 8");
             service.Record("0 2");
             Assert.Equal("1 g-u1 g-u2", nextRequest());
             return service;

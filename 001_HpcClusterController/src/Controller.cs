@@ -220,10 +220,11 @@ namespace HpcClusterController
 
                 if (available >= nodes)
                 {
-                    // Idle nodes already reserved for another job are skipped and not counted.
+                    // Idle nodes already reserved for another job are skipped and not counted; a job
+                    // that needs no node reserves none.
                     foreach (PSObject p in onlineMach)
                     {
-                        if (reservedNodes.Add(p.ToString()) && --nodes == 0)
+                        if (nodes == 0 || reservedNodes.Add(p.ToString()) && --nodes == 0)
                             break;
                     }
 
@@ -362,7 +363,7 @@ namespace HpcClusterController
             // Scans in arrival order and removes only the first job that fits.
             for (int index = 0; index < queue.Count; index++ )
             {
-                if ((int) queue[index].Properties["MinNodes"].Value <= n)
+                if ((int) queue[index].Properties["MinCores"].Value/2 <= n)
                 {
                     job = queue[index];
                     queue.RemoveAt(index);
