@@ -44,7 +44,9 @@ namespace tests
         [Fact]
         public void NicEntryOfTheConfigGetsTheValue()
         {
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HpcClusterController.exe.config"), service + ".config");
+            // A comment among the entries is passed over.
+            File.WriteAllText(service + ".config", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+                "HpcClusterController.exe.config")).Replace("<appSettings>", "<appSettings><!-- set by the installer -->"));
             Assert.DoesNotContain(install(), caption => caption != "");
             Assert.Contains("<add key=\"NIC\" value=\"127.0.0.1\" />", File.ReadAllText(service + ".config"));
         }

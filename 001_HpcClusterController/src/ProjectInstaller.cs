@@ -59,7 +59,7 @@ namespace HpcClusterController
                     {
                         XmlNode Net = null;
                         foreach (XmlNode node in appSettings.ChildNodes)
-                            if (node.Attributes["key"] != null)
+                            if (node.Attributes?["key"] != null)
                                 if (node.Attributes["key"].Value == "NIC")
                                   Net = node;
 
