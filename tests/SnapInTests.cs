@@ -33,7 +33,10 @@ namespace tests
         {
             // HV01: 2 of 3 machines running, 6 virtual processors over 2 sockets of 4; HV03 has no
             // folder, so it cannot be reached; FILES01 is not a Hyper-V Server.
-            Assert.Equal(new[] { "HV01: 2, 0.75", "HV02: 1, 1.5", "HV03: n/a, n/a" }, rows(Mmc.Program.Open()));
+            MmcListView view = Mmc.Program.Open();
+            // The first column shows each row's name, the others its sub-items in order.
+            Assert.Equal(new[] { "Node", "Running Virtual Machines", "Processor Ratio" }, view.Columns.Select(column => column.Title));
+            Assert.Equal(new[] { "HV01: 2, 0.75", "HV02: 1, 1.5", "HV03: n/a, n/a" }, rows(view));
         }
 
         [Fact]

@@ -24,9 +24,10 @@ namespace Daltavex.Management
             this.ProcRatioColumn = new MmcListViewColumn("Processor Ratio");
             this.StatusColumn = new MmcListViewColumn("Status");
 
-            // Only these two columns are added. The order matters, because Refresh fills each
-            // row's sub-items in this same order: VM count first, then ratio.
-            this.Columns.AddRange(new MmcListViewColumn[] { this.VirtualMachinesColumn, this.ProcRatioColumn });
+            // Only these three columns are added. The first shows each row's display name, and the
+            // order matters, because Refresh fills the sub-items in the same order: VM count first,
+            // then ratio.
+            this.Columns.AddRange(new MmcListViewColumn[] { this.NodeColumn, this.VirtualMachinesColumn, this.ProcRatioColumn });
 
             // The list is filled once when the view opens. After that it only changes through the
             // Refresh action.
