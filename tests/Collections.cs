@@ -7,8 +7,9 @@ using network;
 using Xunit;
 using Xunit.Abstractions;
 
-// UDPserver and Election hold ports 3001 and 3002 for the life of the process, so the tests that
-// need those ports free run first, in collection "1 ...", and none run in parallel.
+// The shared UDPserver, never stopped, and Election hold ports 3001 and 3002 for the life of the
+// process, so the tests that need those ports free run first, in collection "1 ...", and none run
+// in parallel.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 [assembly: TestCollectionOrderer("tests.CollectionsByName", "tests")]
 

@@ -13,9 +13,13 @@ namespace tests
     public class RequestFailureTests
     {
         [Fact]
-        public void NoServerTimesOut()
+        public void RequestToAStoppedServerTimesOut()
         {
-            Assert.Throws<AckTimeout>(() => new UDPclient("127.0.0.1").sendMsg("1 guidA"));
+            UDPserver server = new UDPserver();
+            UDPclient client = new UDPclient("127.0.0.1");
+            client.sendMsg("1 guidA");
+            server.stop();
+            Assert.Throws<AckTimeout>(() => client.sendMsg("1 guidA"));
         }
 
         [Fact]

@@ -113,8 +113,10 @@ namespace network
 		private void sendShut(IPEndPoint receiverRemoteEP)
 		{
 			byte[] mensagem = encoder.GetBytes (string.Format("SHUT {0}", electionInfo.myID));
-			sender = new UdpClient (new IPEndPoint (bindAddress, 0));
-			sender.Send (mensagem, mensagem.Length, receiverRemoteEP);
+			//socket proprio: o sender pode estar a ser usado por uma eleicao a espera de SHUT
+			UdpClient shutSender = new UdpClient (new IPEndPoint (bindAddress, 0));
+			shutSender.Send (mensagem, mensagem.Length, receiverRemoteEP);
+			shutSender.Close ();
 		}
 
 		private void electionListener()

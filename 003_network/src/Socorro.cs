@@ -13,6 +13,7 @@ namespace network
 
 			UdpClient sender = new UdpClient (AddressFamily.InterNetwork);
 			sender.Send (buff, buff.Length, new IPEndPoint (IPAddress.Broadcast, socorroPort));
+			sender.Close ();
 		}
 	}
 }

@@ -35,6 +35,7 @@ namespace network
         public void stop()
         {
             listening = false;
+            receiver.Close(); //desbloqueia o Receive e liberta a porta
         }
 
         //recebe uma mensagem e responde com ACK
@@ -46,8 +47,14 @@ namespace network
 
 			while (listening) {
 				
-				data = receiver.Receive(ref remoteEP);
-				receiver.Send(ack, ack.Length, remoteEP);
+				try {
+					data = receiver.Receive(ref remoteEP);
+					receiver.Send(ack, ack.Length, remoteEP);
+				} catch (SocketException) {
+					continue; //remetente que desapareceu (connection reset) ou socket fechado pelo stop
+				} catch (ObjectDisposedException) {
+					break;
+				}
 
 				if (callHandler != null) {
 					MessageArgs args;
