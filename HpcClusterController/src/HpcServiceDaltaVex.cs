@@ -16,7 +16,7 @@ namespace HpcClusterController
 
         private EventLog HpcEventLog;
         private EventLogWatcher watcher;
-        private Controller f;
+        private Controller controller;
         private EventLogQuery subscriptionQuery;
         private string NIC;
 
@@ -80,14 +80,14 @@ namespace HpcClusterController
         private void workingThreadHandler()
         {
        
-            f = new Controller(NIC, HpcEventLog);
+            controller = new Controller(NIC, HpcEventLog);
             subscriptionQuery = new EventLogQuery("Microsoft-HPC-Scheduler/Operational", PathType.LogName);
 
             log("Starting Event Watcher.");
             //Create and start the watcher.
             watcher = new EventLogWatcher(subscriptionQuery);
             watcher.Enabled = true;
-            watcher.EventRecordWritten += new EventHandler<EventRecordWrittenEventArgs>(f.watcher_EventRecordWritten);
+            watcher.EventRecordWritten += new EventHandler<EventRecordWrittenEventArgs>(controller.watcher_EventRecordWritten);
 
         }
 
@@ -102,7 +102,7 @@ namespace HpcClusterController
             {
                 // Removing a new delegate works because delegates compare equal by target and
                 // method.
-                watcher.EventRecordWritten -= new EventHandler<EventRecordWrittenEventArgs>(f.watcher_EventRecordWritten);
+                watcher.EventRecordWritten -= new EventHandler<EventRecordWrittenEventArgs>(controller.watcher_EventRecordWritten);
                 watcher.Enabled = false;
             }
             log("DaltaVex HPC Cluster Controller Service stopped.");
