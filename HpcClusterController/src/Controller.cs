@@ -23,18 +23,18 @@ namespace HpcClusterController
         /// Braces are doubled because shell.run takes these commands as format patterns, the same
         /// way the "{0}" commands below do.
         /// </summary>
-        private const string MSOnlineJobUnreachable = "get-hpcnode -State Online -Health Unreachable  | %{{ $_.MachineGuid }}";
-        private const string MSIdleJobs = "Get-HPCNode -State Online -health OK | where {{ (Get-HPCMetricValue -node $_ -name HPCJobsRunning).value -eq 0 }} | %{{ $_.MachineGuid }}";
+        private const string MSUnreachableNodes = "get-hpcnode -State Online -Health Unreachable  | %{{ $_.MachineGuid }}";
+        private const string MSIdleNodes = "Get-HPCNode -State Online -health OK | where {{ (Get-HPCMetricValue -node $_ -name HPCJobsRunning).value -eq 0 }} | %{{ $_.MachineGuid }}";
         /// <summary>
-        /// Same query as MSIdleJobs but it drops head nodes, so they are never offered for standby.
+        /// Same query as MSIdleNodes but it drops head nodes, so they are never offered for standby.
         /// </summary>
         private const string MSReleaseMachines = "Get-HPCNode -State Online -health OK | where {{ $_.Groups -NotMatch 'HeadNodes'}} | where {{ (Get-HPCMetricValue -node $_ -name HPCJobsRunning).value -eq 0 }} | %{{ $_.MachineGuid }}";
         /// <summary>
         /// The first token of a request selects the action; machine GUIDs follow, separated by
         /// spaces, e.g. "1 guidA guidB".
         /// </summary>
-        private const int ReplyWake = 1;
-        private const int ReplyStandby = 3;
+        private const int WakeRequest = 1;
+        private const int StandbyRequest = 3;
 
         private UDPclient clientUDP;
         private Shell shell;
@@ -210,8 +210,8 @@ namespace HpcClusterController
             if (state == JobStateQueue)
             {
                 //Complete the number of nodes needed. Check the online+OK pool of machines.
-                Collection<PSObject> downOnMach = shell.run(MSOnlineJobUnreachable);
-                Collection<PSObject> onlineMach = shell.run(MSIdleJobs);
+                Collection<PSObject> downOnMach = shell.run(MSUnreachableNodes);
+                Collection<PSObject> onlineMach = shell.run(MSIdleNodes);
 
 
                 // Unreachable nodes count as available because they can be woken, e.g. 3 idle + 2
@@ -254,7 +254,7 @@ namespace HpcClusterController
 
             try
             {
-                currentDown = shell.run(MSOnlineJobUnreachable);
+                currentDown = shell.run(MSUnreachableNodes);
             }
             catch (ShellException)
             {
@@ -268,7 +268,7 @@ namespace HpcClusterController
 
             try
             {
-                onlineMach = shell.run(MSIdleJobs);
+                onlineMach = shell.run(MSIdleNodes);
             }
             catch (ShellException)
             {
@@ -308,7 +308,7 @@ namespace HpcClusterController
         /// </param>
         private void requestWake(Collection<PSObject> nodes, int n)
         {
-           string msg = string.Format("{0}", ReplyWake);
+           string msg = string.Format("{0}", WakeRequest);
            int count = 0;
 
             foreach (PSObject machine in nodes)
@@ -341,7 +341,7 @@ namespace HpcClusterController
                 return;
             }
 
-            string msg = string.Format("{0}", ReplyStandby);
+            string msg = string.Format("{0}", StandbyRequest);
             
             foreach (PSObject p in elem)
             {
