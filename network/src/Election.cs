@@ -97,9 +97,9 @@ namespace network
 
 		}
 
-		private void listenShut(object udpClient)
+		private void listenShut(object remoteEP)
 		{
-			IPEndPoint equiv = (IPEndPoint) udpClient; //lixo alocado para saber o ip de rececao, pode ser usado do metodo inicial
+			IPEndPoint equiv = (IPEndPoint) remoteEP; //lixo alocado para saber o ip de rececao, pode ser usado do metodo inicial
 			byte[] buff = sender.Receive (ref equiv);
 			MsgElectData msg = GenericMethods.parseElectionMsg (buff);
 			log (string.Format ("Msg: \"{0}\" From: {1}", msg.msgType, msg.senderID));
