@@ -51,13 +51,13 @@ namespace Daltavex.Management
 
             base.PrimaryNode.Children.Add(this.RootNode);
 
-            MmcListViewDescription eventLogListViewDescription = new MmcListViewDescription();
-            eventLogListViewDescription.DisplayName = "Failover Cluster Nodes (MmcListView)";
+            MmcListViewDescription listViewDescription = new MmcListViewDescription();
+            listViewDescription.DisplayName = "Failover Cluster Nodes (MmcListView)";
             // MMC creates this list view type itself when the node is shown, so the type needs a
             // constructor it can call without arguments.
-            eventLogListViewDescription.ViewType = typeof(ManagementListView);
+            listViewDescription.ViewType = typeof(ManagementListView);
 
-            this.RootNode.ViewDescriptions.Add(eventLogListViewDescription);
+            this.RootNode.ViewDescriptions.Add(listViewDescription);
             // Index 0 picks the only view that was added as the one shown when the node opens.
             this.RootNode.ViewDescriptions.DefaultIndex = 0;
 
